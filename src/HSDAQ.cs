@@ -269,7 +269,7 @@ namespace HSDAQNet
 
     public class ErrHandling
     {
-        [DllImport("HSDAQ.dll", EntryPoint = "HS_GetErrorMessage")]
+        [DllImport("HSDAQ.dll", EntryPoint = "HS_GetErrorMessage", CharSet = CharSet.Unicode)]
         public static extern void GetErrorMessage(UInt32 dwMessageID, string lpBuffer);
 
         [DllImport("HSDAQ.dll", EntryPoint = "HS_GetLastError")]
@@ -389,19 +389,17 @@ namespace HSDAQNet
         public static string WideString(byte[] CharStr)
         {
             Encoding ascii = Encoding.ASCII;
-            // Every byte of the buffer is decoded, including the NUL padding after the text, so
-            // the returned string keeps its full buffer length with trailing NUL characters.
+            // Every byte of the buffer is decoded; only the text before the first NUL is kept, so
+            // the NUL padding after the text is dropped.
             char[] chars = new char[ascii.GetCharCount(CharStr, 0, CharStr.Length)];
             ascii.GetChars(CharStr, 0, CharStr.Length, chars, 0);
-            string sText = new string(chars);
+            string sText = new string(chars).Split('\0')[0];
             return sText;
         }
 
         public static string GetAppPath()
         {
-            // CodeBase is a URI, so the directory returned keeps the file: scheme prefix rather
-            // than being a plain file system path.
-            string appPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
+            string appPath = Assembly.GetExecutingAssembly().Location;
             return Path.GetDirectoryName(appPath);
         }
 
