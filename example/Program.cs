@@ -10,6 +10,21 @@ class Program
         Console.WriteLine("SDK " + Sys.GetPacSDKVersion() + ", firmware " + Sys.HS_GetFirmwareVersion(board)
             + ", HSDAQNet " + Sys.GeHSDAQNetVersion());
 
+        IO.WriteDO(board, 0x5);
+        IO.WriteDOBit(board, 1, true);
+        ulong di = 0, dout = 0;
+        IO.ReadDIO(board, ref di, ref dout);
+        float ai = 0;
+        IO.ReadDI(board, 1, ref ai);
+        float[] all = new float[8];
+        IO.ReadAIAll(board, all);
+        Console.WriteLine("DI 0x" + di.ToString("X") + ", DO 0x" + dout.ToString("X") + ", AI1 " + ai + " V, AI0-7 " + string.Join(" ", all));
+
+        long maxSize = 0;
+        Config.HS_SetConfig(board, (int)ConfigCode.DATALOG_CONFIG, (int)DataLogPara.LOGFILEMAXSIZE, 1048576);
+        Config.HS_GetConfig(board, (int)ConfigCode.DATALOG_CONFIG, (int)DataLogPara.LOGFILEMAXSIZE, ref maxSize);
+        Console.WriteLine("Log file max size " + maxSize);
+
         Sys.HS_Device_Release(board);
 
         Sys.HS_Device_Create("connType=USB");

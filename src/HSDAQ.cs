@@ -241,7 +241,7 @@ namespace HSDAQNet
 
         [DllImport("HSDAQ.dll", EntryPoint = "HS_ReadAI")]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool ReadDI(IntPtr hobj, int ChannelIndex, float ai);
+        public static extern bool ReadDI(IntPtr hobj, int ChannelIndex, ref float ai);
 
         [DllImport("HSDAQ.dll", EntryPoint = "HS_ReadDIO")]
         [return: MarshalAs(UnmanagedType.I1)]

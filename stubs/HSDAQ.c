@@ -13,9 +13,26 @@
 #define HS_ERR_UNKNOWN 1
 #define HS_ERR_INVALID_HANDLE_VALUE 0x1300a
 #define HS_ERR_INVALID_PARAMETER 0x1300c
+#define HS_ERR_MEMORY_INVALID_SIZE 0x14008
+#define HS_ERR_IO_CHANNEL_OUT_OF_RANGE 0x18008
+#define AI_CHANNELS 8
+#define CHECK(b) if (!(b)) return fail(HS_ERR_INVALID_HANDLE_VALUE)
+#define CHECK_CHANNEL(ch, count) if ((ch) < 0 || (ch) >= (count)) return fail(HS_ERR_IO_CHANNEL_OUT_OF_RANGE)
+
+/* A value set with HS_SetConfig or HS_SetConfigString: stored, acted on by nothing. */
+typedef struct Setting {
+    struct Setting *next;
+    int type, param, len;
+    int64_t val;
+    char *text;
+} Setting;
 
 typedef struct {
     char connType[8];
+    uint64_t dout;
+    uint16_t gain[AI_CHANNELS];
+    int16_t offset[AI_CHANNELS];
+    Setting *settings;
 } Board;
 
 static uint32_t last_error;
@@ -112,13 +129,146 @@ Board *HS_Device_Create(const char *conn)
     }
     Board *b = calloc(1, sizeof *b);
     strcpy(b->connType, type);
+    for (int ch = 0; ch < AI_CHANNELS; ch++) {
+        b->gain[ch] = 30000 + 100 * ch;
+        b->offset[ch] = 2 * ch - 7;
+    }
     return b;
 }
 
 int HS_Device_Release(Board *b)
 {
-    if (!b)
-        return fail(HS_ERR_INVALID_HANDLE_VALUE);
+    CHECK(b);
+    while (b->settings) {
+        Setting *s = b->settings;
+        b->settings = s->next;
+        free(s->text);
+        free(s);
+    }
     free(b);
     return 1;
+}
+
+/* The board's power-on state: DO off; its configuration stays. */
+void HS_Reboot(Board *b)
+{
+    if (!b) { fail(HS_ERR_INVALID_HANDLE_VALUE); return; }
+    b->dout = 0;
+}
+
+/* The one conversion between volts and the raw codes of the 16-bit, +-10 V inputs. */
+static uint16_t volts_to_raw(double volts) { return (uint16_t)(32768 + volts * 3276.8 + 0.5); }
+static float raw_to_volts(uint16_t raw) { return (raw - 32768) / 3276.8f; }
+
+/* The stand-in's wiring: AI channel ch reads 5.0 V while DO bit ch is on, 0.0 V while it is off. */
+static uint16_t ai_raw(Board *b, int ch) { return volts_to_raw(b->dout >> ch & 1 ? 5.0 : 0.0); }
+
+bool HS_WriteDO(Board *b, uint64_t val)
+{
+    CHECK(b);
+    b->dout = val;
+    return true;
+}
+
+bool HS_WriteDOBit(Board *b, int ch, int val)
+{
+    CHECK(b);
+    CHECK_CHANNEL(ch, 32);
+    b->dout = val ? b->dout | 1ull << ch : b->dout & ~(1ull << ch);
+    return true;
+}
+
+/* The DI lines are wired to the DO lines. */
+bool HS_ReadDIO(Board *b, uint64_t *di, uint64_t *dout)
+{
+    CHECK(b);
+    *di = *dout = b->dout;
+    return true;
+}
+
+bool HS_ReadAI(Board *b, int ch, float *ai)
+{
+    CHECK(b);
+    CHECK_CHANNEL(ch, AI_CHANNELS);
+    *ai = raw_to_volts(ai_raw(b, ch));
+    return true;
+}
+
+bool HS_ReadAIALL(Board *b, float *values)
+{
+    CHECK(b);
+    for (int ch = 0; ch < AI_CHANNELS; ch++)
+        values[ch] = raw_to_volts(ai_raw(b, ch));
+    return true;
+}
+
+/* The board's setting for (type, param), made on first use; NULL when type is no ConfigCode. */
+static Setting *setting(Board *b, int type, int param)
+{
+    Setting *s;
+    if (type != 0 && type != 1 && type != 2 && type != 4) {
+        fail(HS_ERR_INVALID_PARAMETER);
+        return NULL;
+    }
+    for (s = b->settings; s; s = s->next)
+        if (s->type == type && s->param == param)
+            return s;
+    s = calloc(1, sizeof *s);
+    s->type = type;
+    s->param = param;
+    s->next = b->settings;
+    return b->settings = s;
+}
+
+bool HS_SetConfig(Board *b, int type, int param, int64_t val)
+{
+    CHECK(b);
+    Setting *s = setting(b, type, param);
+    return s && (s->val = val, true);
+}
+
+bool HS_GetConfig(Board *b, int type, int param, int64_t *val)
+{
+    CHECK(b);
+    Setting *s = setting(b, type, param);
+    return s && (*val = s->val, true);
+}
+
+/* Stores up to *maxstr bytes of text, ending at its NUL. */
+bool HS_SetConfigString(Board *b, int type, int param, const char *text, int *maxstr)
+{
+    CHECK(b);
+    Setting *s = setting(b, type, param);
+    if (!s)
+        return false;
+    s->len = strnlen(text, *maxstr);
+    s->text = realloc(s->text, s->len + 1);
+    memcpy(s->text, text, s->len);
+    s->text[s->len] = 0;
+    return true;
+}
+
+/* Copies the stored text with its NUL when it fits in *maxstr bytes; *maxstr becomes its length. */
+bool HS_GetConfigString(Board *b, int type, int param, char *text, int *maxstr)
+{
+    CHECK(b);
+    Setting *s = setting(b, type, param);
+    if (!s)
+        return false;
+    bool fits = s->len < *maxstr;
+    *maxstr = s->len;
+    if (!fits)
+        return fail(HS_ERR_MEMORY_INVALID_SIZE);
+    memcpy(text, s->text ? s->text : "", s->len + 1);
+    return true;
+}
+
+/* The board's fixed calibration of channel ch. */
+bool HS_ReadGainOffset(Board *b, int ch, uint16_t *gain, int16_t *offset)
+{
+    CHECK(b);
+    CHECK_CHANNEL(ch, AI_CHANNELS);
+    *gain = b->gain[ch];
+    *offset = b->offset[ch];
+    return true;
 }
