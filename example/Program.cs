@@ -4,6 +4,9 @@ using HSDAQNet;
 // Opens the board named by the connection string given as the argument and runs the library's jobs on it.
 class Program
 {
+    // Held here for as long as the driver may call it.
+    static readonly CallBackFun callback = count => Console.WriteLine("Callback: " + count + " values waiting");
+
     static void Main(string[] args)
     {
         IntPtr board = Sys.HS_Device_Create(args[0]);
@@ -24,6 +27,19 @@ class Program
         Config.HS_SetConfig(board, (int)ConfigCode.DATALOG_CONFIG, (int)DataLogPara.LOGFILEMAXSIZE, 1048576);
         Config.HS_GetConfig(board, (int)ConfigCode.DATALOG_CONFIG, (int)DataLogPara.LOGFILEMAXSIZE, ref maxSize);
         Console.WriteLine("Log file max size " + maxSize);
+
+        IO.WriteDOBit(board, 1, false);
+        HSIO.HS_SetEventCallback(board, 0, 0, callback, IntPtr.Zero);
+        HSIO.HS_SetAIScanParam(board, 3, 0, 0, 1000, 2, 0, 0);
+        HSIO.HS_StartAIScan(board);
+        float[] volts = new float[6];
+        HSIO.HS_GetAIBuffer(board, volts, 6);
+        Console.WriteLine("Scan of AI0-2, volts: " + string.Join(" ", volts));
+        HSIO.HS_StartAIScan(board);
+        ushort[] raw = new ushort[6];
+        HSIO.HS_GetAIBufferHex(board, raw, 6);
+        Console.WriteLine("Scan of AI0-2, raw: " + string.Join(" ", raw));
+        HSIO.HS_StopAIScan(board);
 
         Sys.HS_Device_Release(board);
 

@@ -33,6 +33,13 @@ typedef struct {
     uint16_t gain[AI_CHANNELS];
     int16_t offset[AI_CHANNELS];
     Setting *settings;
+    int16_t chCnt, pacerGain, triggerMode, transMethod, autoRun; /* chCnt 0: no scan parameters */
+    int sampleRate;
+    uint32_t targetCnt, totalCnt;
+    bool scanning;
+    uint16_t *held, *host; /* raw codes the board holds; raw codes waiting in the host buffer */
+    uint32_t heldCnt, hostCnt;
+    void (*callback)(uint32_t);
 } Board;
 
 static uint32_t last_error;
@@ -145,15 +152,19 @@ int HS_Device_Release(Board *b)
         free(s->text);
         free(s);
     }
+    free(b->held);
+    free(b->host);
     free(b);
     return 1;
 }
 
-/* The board's power-on state: DO off; its configuration stays. */
+/* The board's power-on state: DO off, no scan, empty buffers; its configuration stays. */
 void HS_Reboot(Board *b)
 {
     if (!b) { fail(HS_ERR_INVALID_HANDLE_VALUE); return; }
     b->dout = 0;
+    b->scanning = false;
+    b->totalCnt = b->heldCnt = b->hostCnt = 0;
 }
 
 /* The one conversion between volts and the raw codes of the 16-bit, +-10 V inputs. */
@@ -271,4 +282,144 @@ bool HS_ReadGainOffset(Board *b, int ch, uint16_t *gain, int16_t *offset)
     *gain = b->gain[ch];
     *offset = b->offset[ch];
     return true;
+}
+
+static void append(uint16_t **buffer, uint32_t *count, const uint16_t *values, uint32_t n)
+{
+    *buffer = realloc(*buffer, (*count + n) * sizeof **buffer);
+    memcpy(*buffer + *count, values, n * sizeof *values);
+    *count += n;
+}
+
+/* Values reaching the host buffer; the callback learns how many now wait there. */
+static void to_host(Board *b, const uint16_t *values, uint32_t n)
+{
+    append(&b->host, &b->hostCnt, values, n);
+    if (b->callback)
+        b->callback(b->hostCnt);
+}
+
+bool HS_SetAIScanParam(Board *b, int16_t chCnt, int16_t pacerGain, int16_t triggerMode, int sampleRate,
+                       uint32_t targetCnt, int16_t transMethod, int16_t autoRun)
+{
+    CHECK(b);
+    CHECK_CHANNEL(chCnt - 1, AI_CHANNELS);
+    if (sampleRate <= 0 || targetCnt == 0)
+        return fail(HS_ERR_INVALID_PARAMETER);
+    b->chCnt = chCnt;
+    b->pacerGain = pacerGain;
+    b->triggerMode = triggerMode;
+    b->sampleRate = sampleRate;
+    b->targetCnt = targetCnt;
+    b->transMethod = transMethod;
+    b->autoRun = autoRun;
+    return true;
+}
+
+bool HS_GetAIScanParam(Board *b, int16_t *chCnt, int16_t *pacerGain, int16_t *triggerMode, int *sampleRate,
+                       uint32_t *targetCnt, int16_t *transMethod, int16_t *autoRun)
+{
+    CHECK(b);
+    *chCnt = b->chCnt;
+    *pacerGain = b->pacerGain;
+    *triggerMode = b->triggerMode;
+    *sampleRate = b->sampleRate;
+    *targetCnt = b->targetCnt;
+    *transMethod = b->transMethod;
+    *autoRun = b->autoRun;
+    return true;
+}
+
+/* Software start: targetCnt samples of chCnt channels at once, channel-interleaved, as raw codes,
+   straight to the host buffer with DataTransMethod 0, else held until HS_TransmitDataCmd. */
+bool HS_StartAIScan(Board *b)
+{
+    CHECK(b);
+    if (!b->chCnt)
+        return fail(HS_ERR_INVALID_PARAMETER);
+    uint32_t n = b->targetCnt * b->chCnt;
+    uint16_t *values = malloc(n * sizeof *values);
+    for (uint32_t i = 0; i < n; i++)
+        values[i] = ai_raw(b, i % b->chCnt);
+    b->scanning = true;
+    b->totalCnt = n;
+    if (b->transMethod == 0)
+        to_host(b, values, n);
+    else
+        append(&b->held, &b->heldCnt, values, n);
+    free(values);
+    return true;
+}
+
+bool HS_TransmitDataCmd(Board *b)
+{
+    CHECK(b);
+    if (b->heldCnt)
+        to_host(b, b->held, b->heldCnt);
+    b->heldCnt = 0;
+    return true;
+}
+
+bool HS_StopAIScan(Board *b)
+{
+    CHECK(b);
+    b->scanning = false;
+    return true;
+}
+
+bool HS_GetAIBufferStatus(Board *b, uint16_t *status, uint32_t *count)
+{
+    CHECK(b);
+    *status = b->scanning;
+    *count = b->hostCnt;
+    return true;
+}
+
+bool HS_GetTotalSamplingStatus(Board *b, uint32_t *totalReadCnt, uint32_t *triggerStatus)
+{
+    CHECK(b);
+    *totalReadCnt = b->totalCnt;
+    *triggerStatus = b->scanning;
+    return true;
+}
+
+/* Takes up to size values from the host buffer, oldest first, as raw codes or as volts. */
+static uint32_t take(Board *b, uint16_t *raw, float *volts, uint32_t size)
+{
+    uint32_t n = size < b->hostCnt ? size : b->hostCnt;
+    for (uint32_t i = 0; i < n; i++)
+        if (raw)
+            raw[i] = b->host[i];
+        else
+            volts[i] = raw_to_volts(b->host[i]);
+    b->hostCnt -= n;
+    memmove(b->host, b->host + n, b->hostCnt * sizeof *b->host);
+    return n;
+}
+
+uint32_t HS_GetAIBufferHex(Board *b, uint16_t *buffer, uint32_t size)
+{
+    CHECK(b);
+    return take(b, buffer, NULL, size);
+}
+
+uint32_t HS_GetAIBuffer(Board *b, float *buffer, uint32_t size)
+{
+    CHECK(b);
+    return take(b, NULL, buffer, size);
+}
+
+bool HS_ClearAIBuff(Board *b)
+{
+    CHECK(b);
+    b->hostCnt = 0;
+    return true;
+}
+
+/* One callback per board. */
+uint16_t HS_SetEventCallback(Board *b, uint16_t eventType, uint16_t eventParam, void (*callback)(uint32_t), void *param)
+{
+    CHECK(b);
+    b->callback = callback;
+    return 1;
 }

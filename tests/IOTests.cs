@@ -39,10 +39,16 @@ public class IOTests : IDisposable
     {
         IO.WriteDO(board, 0xff);
         Config.HS_SetConfig(board, (int)ConfigCode.IO_CONFIG, 3, 42);
+        HSIO.HS_SetAIScanParam(board, 2, 0, 0, 1000, 4, 0, 0);
+        HSIO.HS_StartAIScan(board);
         Sys.HS_Reboot(board);
         ulong di = 1, dout = 1;
         IO.ReadDIO(board, ref di, ref dout);
         Assert.Equal(0ul, dout);
+        ushort status = 1;
+        uint count = 1;
+        HSIO.HS_GetAIBufferStatus(board, ref status, ref count);
+        Assert.Equal((0, 0u), (status, count));
         long val = 0;
         Assert.True(Config.HS_GetConfig(board, (int)ConfigCode.IO_CONFIG, 3, ref val));
         Assert.Equal(42, val);
