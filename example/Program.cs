@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using HSDAQNet;
+using PACNET;
 
 // Opens the board named by the connection string given as the argument and runs the library's jobs on it.
 class Program
@@ -31,6 +33,8 @@ class Program
         IO.WriteDOBit(board, 1, false);
         HSIO.HS_SetEventCallback(board, 0, 0, callback, IntPtr.Zero);
         HSIO.HS_SetAIScanParam(board, 3, 0, 0, 1000, 2, 0, 0);
+        string path = Path.Combine(Path.GetTempPath(), "hsdaq-example.log");
+        DATALOG.HS_StartLogger(board, MISC.AnsiString(path), 1, 1);
         HSIO.HS_StartAIScan(board);
         float[] volts = new float[6];
         HSIO.HS_GetAIBuffer(board, volts, 6);
@@ -40,6 +44,23 @@ class Program
         HSIO.HS_GetAIBufferHex(board, raw, 6);
         Console.WriteLine("Scan of AI0-2, raw: " + string.Join(" ", raw));
         HSIO.HS_StopAIScan(board);
+        DATALOG.HS_StopLogger(board);
+
+        IntPtr log = DATALOG.HS_LogFile_Open(MISC.AnsiString(path));
+        uint size = 0, count = 0;
+        int type = 0, version = 0;
+        short chCnt = 0, gain = 0, trigger = 0, method = 0;
+        long rate = 0;
+        byte[] date = new byte[16], time = new byte[16];
+        DATALOG.HS_GetLogFileInfo(log, ref size, ref type, ref version);
+        DATALOG.HS_GetLogFile_AIScanConfigInfo(log, ref chCnt, ref gain, ref trigger, ref rate, ref method);
+        DATALOG.HS_GetLogFile_AIScanSampleInfo(log, ref count, date, time);
+        float[] logged = new float[count];
+        DATALOG.HS_GetLogFile_AIData(log, 0, count, ref logged[0]);
+        Console.WriteLine("Log " + path + ": " + size + " bytes, type " + type + ", version " + version + "; " + chCnt
+            + " channels at " + rate + " Hz; " + count + " values from " + MISC.WideString(date) + " " + MISC.WideString(time)
+            + ": " + string.Join(" ", logged));
+        DATALOG.HS_LogFile_Close(log);
 
         Sys.HS_Device_Release(board);
 

@@ -167,7 +167,7 @@ namespace PACNET
         public static extern bool HS_StopLogger(IntPtr hobj);
 
         [DllImport("HSDAQ.dll")]
-        public static extern bool HS_LogFile_Open(byte[] filePath);
+        public static extern IntPtr HS_LogFile_Open(byte[] filePath);
 
         [DllImport("HSDAQ.dll")]
         public static extern bool HS_LogFile_Close(IntPtr hobj);

@@ -3,9 +3,11 @@
    HS_GetSDKVersion returns the version packed as (major << 16) | minor. */
 #include <stdbool.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <time.h>
 #include <uchar.h>
 
 #define SDK_MAJOR 2
@@ -14,6 +16,7 @@
 #define HS_ERR_INVALID_HANDLE_VALUE 0x1300a
 #define HS_ERR_INVALID_PARAMETER 0x1300c
 #define HS_ERR_MEMORY_INVALID_SIZE 0x14008
+#define HS_ERR_DEVICE_OPEN_FAILED 0x17006
 #define HS_ERR_IO_CHANNEL_OUT_OF_RANGE 0x18008
 #define AI_CHANNELS 8
 #define CHECK(b) if (!(b)) return fail(HS_ERR_INVALID_HANDLE_VALUE)
@@ -26,6 +29,23 @@ typedef struct Setting {
     int64_t val;
     char *text;
 } Setting;
+
+/* The stand-in's log file: this header, then the raw codes. */
+typedef struct {
+    int32_t fileType, version;
+    int16_t chCnt, pacerGain, triggerMode, transMethod;
+    int64_t sampleRate;
+    uint16_t gain[AI_CHANNELS];
+    int16_t offset[AI_CHANNELS];
+    uint32_t count;
+    char date[16], time[16];
+} LogHeader;
+
+typedef struct {
+    LogHeader header;
+    uint32_t size;
+    uint16_t *values;
+} LogFile;
 
 typedef struct {
     char connType[8];
@@ -40,6 +60,8 @@ typedef struct {
     uint16_t *held, *host; /* raw codes the board holds; raw codes waiting in the host buffer */
     uint32_t heldCnt, hostCnt;
     void (*callback)(uint32_t);
+    FILE *log;
+    LogHeader logHeader;
 } Board;
 
 static uint32_t last_error;
@@ -143,9 +165,13 @@ Board *HS_Device_Create(const char *conn)
     return b;
 }
 
+bool HS_StopLogger(Board *b);
+
 int HS_Device_Release(Board *b)
 {
     CHECK(b);
+    if (b->log)
+        HS_StopLogger(b);
     while (b->settings) {
         Setting *s = b->settings;
         b->settings = s->next;
@@ -295,6 +321,8 @@ static void append(uint16_t **buffer, uint32_t *count, const uint16_t *values, u
 static void to_host(Board *b, const uint16_t *values, uint32_t n)
 {
     append(&b->host, &b->hostCnt, values, n);
+    if (b->log)
+        b->logHeader.count += fwrite(values, sizeof *values, n, b->log);
     if (b->callback)
         b->callback(b->hostCnt);
 }
@@ -422,4 +450,129 @@ uint16_t HS_SetEventCallback(Board *b, uint16_t eventType, uint16_t eventParam, 
     CHECK(b);
     b->callback = callback;
     return 1;
+}
+
+/* Logs every value that reaches the host buffer from now on; interval is not used. */
+bool HS_StartLogger(Board *b, const char *path, int interval, int fileType)
+{
+    CHECK(b);
+    FILE *f = fopen(path, "wb");
+    if (!f)
+        return fail(HS_ERR_DEVICE_OPEN_FAILED);
+    if (b->log)
+        HS_StopLogger(b);
+    LogHeader *h = &b->logHeader;
+    time_t now = time(NULL);
+    struct tm local;
+    localtime_r(&now, &local);
+    *h = (LogHeader){ fileType, 1, b->chCnt, b->pacerGain, b->triggerMode, b->transMethod, b->sampleRate };
+    memcpy(h->gain, b->gain, sizeof h->gain);
+    memcpy(h->offset, b->offset, sizeof h->offset);
+    strftime(h->date, sizeof h->date, "%Y/%m/%d", &local);
+    strftime(h->time, sizeof h->time, "%H:%M:%S", &local);
+    fwrite(h, sizeof *h, 1, f);
+    b->log = f;
+    return true;
+}
+
+/* Writes the final header, with the number of values, and closes the file. */
+bool HS_StopLogger(Board *b)
+{
+    CHECK(b);
+    if (!b->log)
+        return fail(HS_ERR_INVALID_PARAMETER);
+    fseek(b->log, 0, SEEK_SET);
+    fwrite(&b->logHeader, sizeof b->logHeader, 1, b->log);
+    fclose(b->log);
+    b->log = NULL;
+    return true;
+}
+
+LogFile *HS_LogFile_Open(const char *path)
+{
+    FILE *f = fopen(path, "rb");
+    LogFile *l = calloc(1, sizeof *l);
+    if (!f || fread(&l->header, sizeof l->header, 1, f) != 1) {
+        if (f)
+            fclose(f);
+        free(l);
+        fail(HS_ERR_DEVICE_OPEN_FAILED);
+        return NULL;
+    }
+    l->values = malloc(l->header.count * sizeof *l->values);
+    l->header.count = fread(l->values, sizeof *l->values, l->header.count, f);
+    fseek(f, 0, SEEK_END);
+    l->size = ftell(f);
+    fclose(f);
+    return l;
+}
+
+int HS_LogFile_Close(LogFile *l)
+{
+    CHECK(l);
+    free(l->values);
+    free(l);
+    return 1;
+}
+
+int HS_GetLogFileInfo(LogFile *l, uint32_t *size, int *fileType, int *version)
+{
+    CHECK(l);
+    *size = l->size;
+    *fileType = l->header.fileType;
+    *version = l->header.version;
+    return 1;
+}
+
+int HS_GetLogFile_AIScanConfigInfo(LogFile *l, int16_t *chCnt, int16_t *pacerGain, int16_t *triggerMode,
+                                   int64_t *sampleRate, int16_t *transMethod)
+{
+    CHECK(l);
+    *chCnt = l->header.chCnt;
+    *pacerGain = l->header.pacerGain;
+    *triggerMode = l->header.triggerMode;
+    *sampleRate = l->header.sampleRate;
+    *transMethod = l->header.transMethod;
+    return 1;
+}
+
+int HS_GetLogFile_GainOffset(LogFile *l, int ch, int16_t *gain, int16_t *offset)
+{
+    CHECK(l);
+    CHECK_CHANNEL(ch, AI_CHANNELS);
+    *gain = l->header.gain[ch];
+    *offset = l->header.offset[ch];
+    return 1;
+}
+
+int HS_GetLogFile_AIScanSampleInfo(LogFile *l, uint32_t *count, char *date, char *time)
+{
+    CHECK(l);
+    *count = l->header.count;
+    strcpy(date, l->header.date);
+    strcpy(time, l->header.time);
+    return 1;
+}
+
+/* Copies at most count values from value start on, as raw codes or as volts; returns how many. */
+static uint32_t logged(LogFile *l, int start, uint32_t count, uint32_t *raw, float *volts)
+{
+    CHECK(l);
+    uint32_t n = 0;
+    for (; start >= 0 && start + n < l->header.count && n < count; n++)
+        if (raw)
+            raw[n] = l->values[start + n];
+        else
+            volts[n] = raw_to_volts(l->values[start + n]);
+    return n;
+}
+
+uint32_t HS_GetLogFile_AIData(LogFile *l, int start, uint32_t count, float *data)
+{
+    return logged(l, start, count, NULL, data);
+}
+
+uint32_t HS_GetLogFile_AIDataHex(LogFile *l, int start, uint32_t count, uint32_t *data)
+{
+    return logged(l, start, count, data, NULL);
 }
