@@ -2,12 +2,8 @@ using System;
 using HSDAQNet;
 using Xunit;
 
-public class IOTests : IDisposable
+public class IOTests : BoardTest
 {
-    readonly IntPtr board = Sys.HS_Device_Create(SysTests.Conn);
-
-    public void Dispose() => Sys.HS_Device_Release(board);
-
     [Fact]
     public void DigitalInputsReadBackTheOutputs()
     {

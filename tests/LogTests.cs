@@ -4,14 +4,13 @@ using HSDAQNet;
 using PACNET;
 using Xunit;
 
-public class LogTests : IDisposable
+public class LogTests : BoardTest
 {
-    readonly IntPtr board = Sys.HS_Device_Create(SysTests.Conn);
     readonly byte[] path = MISC.AnsiString(Path.GetTempFileName());
 
-    public void Dispose()
+    public override void Dispose()
     {
-        Sys.HS_Device_Release(board);
+        base.Dispose();
         File.Delete(MISC.WideString(path));
     }
 

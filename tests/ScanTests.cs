@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using HSDAQNet;
 using Xunit;
 
-public class ScanTests : IDisposable
+public class ScanTests : BoardTest
 {
-    readonly IntPtr board = Sys.HS_Device_Create(SysTests.Conn);
-
-    public void Dispose() => Sys.HS_Device_Release(board);
-
     [Fact]
     public void ScanFillsTheBufferInChannelOrder()
     {

@@ -52,3 +52,11 @@ public class SysTests
         Assert.Equal(Path.GetDirectoryName(Environment.ProcessPath), MISC.GetCurrentDirectory());
     }
 }
+
+/// <summary>Opens a board for each test and releases it after.</summary>
+public abstract class BoardTest : IDisposable
+{
+    protected readonly IntPtr board = Sys.HS_Device_Create(SysTests.Conn);
+
+    public virtual void Dispose() => Sys.HS_Device_Release(board);
+}
