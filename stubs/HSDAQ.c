@@ -48,7 +48,6 @@ typedef struct {
 } LogFile;
 
 typedef struct {
-    char connType[8];
     uint64_t dout;
     uint16_t gain[AI_CHANNELS];
     int16_t offset[AI_CHANNELS];
@@ -130,7 +129,7 @@ void HS_GetErrorMessage(uint32_t code, char16_t *buffer)
 
 int HS_GetSDKVersion(char *sdk_version)
 {
-    strcpy(sdk_version, "2.1");
+    sprintf(sdk_version, "%d.%d", SDK_MAJOR, SDK_MINOR);
     return (SDK_MAJOR << 16) | SDK_MINOR;
 }
 
@@ -157,7 +156,6 @@ Board *HS_Device_Create(const char *conn)
         return NULL;
     }
     Board *b = calloc(1, sizeof *b);
-    strcpy(b->connType, type);
     for (int ch = 0; ch < AI_CHANNELS; ch++) {
         b->gain[ch] = 30000 + 100 * ch;
         b->offset[ch] = 2 * ch - 7;
