@@ -454,11 +454,11 @@ uint16_t HS_SetEventCallback(Board *b, uint16_t eventType, uint16_t eventParam, 
 bool HS_StartLogger(Board *b, const char *path, int interval, int fileType)
 {
     CHECK(b);
+    if (b->log)
+        HS_StopLogger(b);
     FILE *f = fopen(path, "wb");
     if (!f)
         return fail(HS_ERR_DEVICE_OPEN_FAILED);
-    if (b->log)
-        HS_StopLogger(b);
     LogHeader *h = &b->logHeader;
     time_t now = time(NULL);
     struct tm local;
