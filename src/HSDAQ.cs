@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.CodeDom;
 
 namespace HSDAQNet
 {
