@@ -112,8 +112,7 @@ namespace HSDAQNet
 
         public static string GeHSDAQNetVersion()
         {
-            string ver = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            return ver;
+            return Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
         /// <summary>Get the version number of Pac SDK</summary>
@@ -121,23 +120,18 @@ namespace HSDAQNet
         {
             // The buffer holds 32 bytes; the native call gets no size argument, so this length
             // must be at least the longest version string the driver writes.
-            byte IBuildNo = Sys.PAC_32BIT;
-            byte[] StrBufferDriver = new Byte[IBuildNo];
+            byte[] StrBufferDriver = new Byte[Sys.PAC_32BIT];
             Sys.GetSDKVersion(StrBufferDriver);
-            string strVersion = MISC.WideString(StrBufferDriver);
-            return strVersion;
+            return MISC.WideString(StrBufferDriver);
         }
 
         public static string HS_GetFirmwareVersion(IntPtr hobj)
         {
             // The firmware version buffer holds 128 bytes and is passed without a length, so the
             // driver's output must fit in it.
-            byte ICPUName = Sys.PAC_PARALLEL;
-            byte[] StrBufferDriver = new Byte[ICPUName];
+            byte[] StrBufferDriver = new Byte[Sys.PAC_PARALLEL];
             Sys.HS_GetFirmwareVersion(hobj, StrBufferDriver);
-            string strCPUInfo = MISC.WideString(StrBufferDriver);
-
-            return strCPUInfo;
+            return MISC.WideString(StrBufferDriver);
         }
 
         /// <summary>
@@ -147,8 +141,7 @@ namespace HSDAQNet
         /// </summary>
         public static IntPtr HS_Device_Create(string ConnectionString)
         {
-            byte[] strBuf = MISC.AnsiString(ConnectionString);
-            return HS_Device_Create(strBuf);
+            return HS_Device_Create(MISC.AnsiString(ConnectionString));
         }
     }
 }
@@ -257,8 +250,7 @@ namespace HSDAQNet
         /// </summary>
         public static bool GetBit(int value, int index)
         {
-            int bitIndex = value & (1 << index);
-            if (bitIndex == 0)
+            if ((value & (1 << index)) == 0)
             { 
                 return false;
             }
@@ -356,8 +348,7 @@ namespace HSDAQNet
         /// </summary>
         public static bool GetBit(int value, int index)
         {
-            int bitIndex = value & (1 << index);
-            if (bitIndex == 0)
+            if ((value & (1 << index)) == 0)
             { 
                 return false;
             }
@@ -392,14 +383,12 @@ namespace HSDAQNet
             // the NUL padding after the text is dropped.
             char[] chars = new char[ascii.GetCharCount(CharStr, 0, CharStr.Length)];
             ascii.GetChars(CharStr, 0, CharStr.Length, chars, 0);
-            string sText = new string(chars).Split('\0')[0];
-            return sText;
+            return new string(chars).Split('\0')[0];
         }
 
         public static string GetAppPath()
         {
-            string appPath = Assembly.GetExecutingAssembly().Location;
-            return Path.GetDirectoryName(appPath);
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         public static string GetCurrentDirectory()
