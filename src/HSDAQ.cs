@@ -459,7 +459,7 @@ namespace HSDAQNet
         HS_ERR_IO_INT_MODE = 0x18006,		/* 98310 The IO trigger mode setting is an invalid value */
         HS_ERR_IO_VALUE_OUT_OF_RANGE = 0x18007, /* 98311 The IO value is out of range */
         HS_ERR_IO_CHANNEL_OUT_OF_RANGE = 0x18008,	/* 98312 The IO channel index is out of range */
-        HS_ERR_IO_DO_CANNOT_OVERWRITE = 0x1800a,	/* 98314 Using ¡§WriteDOBit¡¨ to write the DO port after WriteDIO? */
+        HS_ERR_IO_DO_CANNOT_OVERWRITE = 0x1800a,	/* 98314 Using "WriteDOBit" to write the DO port after WriteDIO? */
         HS_ERR_IO_AO_CANNOT_OVERWRITE = 0x1800b,	/* 98315 Duplicate calls the WriteAO function */
         HS_ERR_IO_OPERATION_MODE = 0x1800c		/* 98316 Set operational mode when triggering PWM */
     }
