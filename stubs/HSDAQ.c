@@ -101,7 +101,7 @@ static const struct { uint32_t code; const char16_t *text; } messages[] = {
     { 0x18006, u"The IO trigger mode setting is an invalid value" },
     { 0x18007, u"The IO value is out of range" },
     { 0x18008, u"The IO channel index is out of range" },
-    { 0x1800a, u"Using ¡§WriteDOBit¡¨ to write the DO port after WriteDIO?" },
+    { 0x1800a, u"Using \"WriteDOBit\" to write the DO port after WriteDIO?" },
     { 0x1800b, u"Duplicate calls the WriteAO function" },
     { 0x1800c, u"Set operational mode when triggering PWM" },
 };
